@@ -69,7 +69,7 @@ namespace BoatRepository.Service
                 var incomingUserIds = boatModel.UsersId.Split(',').Select(id => id.Trim()).ToList();
 
                 // Find the users that are neither the owner nor among the incoming users
-                var usersToUpdate = await _mongoDbContext.DbUsers.Find(u => u.UserId != ownerUserId && !incomingUserIds.Contains(u.UserId)).ToListAsync();
+                var usersToUpdate = await _mongoDbContext._usersCollection.Find(u => u.UserId != ownerUserId && !incomingUserIds.Contains(u.UserId)).ToListAsync();
 
                 if (usersToUpdate != null)
                 {
@@ -90,7 +90,7 @@ namespace BoatRepository.Service
                             user.IsActive = false;  // If user does not have any boats, mark user InActive
                         }
 
-                        await _mongoDbContext.DbUsers.ReplaceOneAsync(u => u.Id == user.Id, user);  // Update user
+                        await _mongoDbContext._usersCollection.ReplaceOneAsync(u => u.Id == user.Id, user);  // Update user
                     }
                 }
 
@@ -105,7 +105,7 @@ namespace BoatRepository.Service
                         {
                             user.IsActive = false;
                         }
-                        await _mongoDbContext.DbUsers.ReplaceOneAsync(u => u.Id == user.Id, user);
+                        await _mongoDbContext._usersCollection.ReplaceOneAsync(u => u.Id == user.Id, user);
                     }
                     else // Check for already existing user
                     {
@@ -116,7 +116,7 @@ namespace BoatRepository.Service
                 // Add the boat to each remaining incoming user and reactivate them
                 var updateTasks = incomingUserIds.Select(async uId =>
                 {
-                    var newUser = await _mongoDbContext.DbUsers.Find(NewId => NewId.UserId == uId).FirstOrDefaultAsync();
+                    var newUser = await _mongoDbContext._usersCollection.Find(NewId => NewId.UserId == uId).FirstOrDefaultAsync();
 
                     if (newUser != null)
                     {
@@ -136,7 +136,7 @@ namespace BoatRepository.Service
                             newUser.IsActive = true;
                         }
 
-                        var updateUser = await _mongoDbContext.DbUsers.ReplaceOneAsync(u => u.Id == newUser.Id, newUser);
+                        var updateUser = await _mongoDbContext._usersCollection.ReplaceOneAsync(u => u.Id == newUser.Id, newUser);
                     }
                 });
                 await Task.WhenAll(updateTasks);
@@ -145,7 +145,7 @@ namespace BoatRepository.Service
                 if (existingBoat.OwnerId != ownerUserId)
                 {
                     // Promote the new contact owner
-                    var ContactOwner = await _mongoDbContext.DbUsers.Find(u => u.UserId == ownerUserId).FirstOrDefaultAsync();
+                    var ContactOwner = await _mongoDbContext._usersCollection.Find(u => u.UserId == ownerUserId).FirstOrDefaultAsync();
                     if (ContactOwner != null)
                     {
                         ContactOwner.BoatID = boatId;
@@ -163,11 +163,11 @@ namespace BoatRepository.Service
 
                         ContactOwner.RoleId = string.Join(",", ownerRoleIds);
 
-                        await _mongoDbContext.DbUsers.ReplaceOneAsync(u => u.Id == ContactOwner.Id, ContactOwner);
+                        await _mongoDbContext._usersCollection.ReplaceOneAsync(u => u.Id == ContactOwner.Id, ContactOwner);
                     }
 
                     // Demote the old owner of the boat to crew
-                    var oldOwner = await _mongoDbContext.DbUsers.Find(u => u.UserId == existingBoat.OwnerId).FirstOrDefaultAsync();
+                    var oldOwner = await _mongoDbContext._usersCollection.Find(u => u.UserId == existingBoat.OwnerId).FirstOrDefaultAsync();
 
                     if (oldOwner != null)
                     {
@@ -185,7 +185,7 @@ namespace BoatRepository.Service
                         oldOwner.RoleId = string.Join(",", oldUserRoleIds);
                         oldOwner.IsAdmin = 0; // Remove admin access 
 
-                        await _mongoDbContext.DbUsers.ReplaceOneAsync(u => u.Id == oldOwner.Id, oldOwner);  // Replace owner with crew
+                        await _mongoDbContext._usersCollection.ReplaceOneAsync(u => u.Id == oldOwner.Id, oldOwner);  // Replace owner with crew
                     }
                 }
 
@@ -193,7 +193,7 @@ namespace BoatRepository.Service
                 if(updatedUserId != null)
                 {
                     // Activate the updating user and drop their request access
-                    var crew = await _mongoDbContext.DbUsers.Find(u => u.UserId == updatedUserId).FirstOrDefaultAsync();
+                    var crew = await _mongoDbContext._usersCollection.Find(u => u.UserId == updatedUserId).FirstOrDefaultAsync();
                     if (crew != null)
                     {
                         crew.IsActive = true;
@@ -204,12 +204,12 @@ namespace BoatRepository.Service
 
                         crew.RoleId = string.Join(",", ownerRoleIds);
 
-                        await _mongoDbContext.DbUsers.ReplaceOneAsync(u => u.Id == crew.Id, crew);
+                        await _mongoDbContext._usersCollection.ReplaceOneAsync(u => u.Id == crew.Id, crew);
                     }
                 }
 
                 // Replace the boat document with the updated information
-                var result = await _mongoDbContext.DbBoats.FindOneAndReplaceAsync(b => b._Id == ObjectId.Parse(boatId), boatModel);
+                var result = await _mongoDbContext.boatmodel.FindOneAndReplaceAsync(b => b._Id == ObjectId.Parse(boatId), boatModel);
 
                 return result;
 
@@ -229,14 +229,14 @@ namespace BoatRepository.Service
         {
             try
             {
-                var boat = await _mongoDbContext.DbBoats
+                var boat = await _mongoDbContext.boatmodel
                     .AsQueryable()
                     .Where(x => x._Id == ObjectId.Parse(boatId))
                     .FirstOrDefaultAsync();
 
                 if (boat == null) return null;
 
-                var users = await _mongoDbContext.DbUsers.Find(u => u.IsActive == true && u.BoatID != null)
+                var users = await _mongoDbContext._usersCollection.Find(u => u.IsActive == true && u.BoatID != null)
                           .ToListAsync();
 
                 var filteredUsers = users.Where(user =>
@@ -245,8 +245,8 @@ namespace BoatRepository.Service
                     .Contains(boatId)
                 ).ToList();
 
-                var owner = await _mongoDbContext.DbUsers.Find(u => u.UserId == boat.OwnerId).FirstOrDefaultAsync();
-                var ports = await _mongoDbContext.DbPorts.Find(p => p.PortId == boat.Region).ToListAsync();
+                var owner = await _mongoDbContext._usersCollection.Find(u => u.UserId == boat.OwnerId).FirstOrDefaultAsync();
+                var ports = await _mongoDbContext.Ports.Find(p => p.PortId == boat.Region).ToListAsync();
 
                 var result = new BoatWithOwnerDto
                 {
