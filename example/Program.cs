@@ -10,7 +10,7 @@ using System.Threading.Tasks;
 namespace Example
 {
     /// <summary>
-    /// Stores a port, users, a boat and the boat counter, then runs the three boat jobs and prints their results.
+    /// Stores a port, users, a boat and the boat counter, then prints what the three boat jobs return.
     /// </summary>
     public static class Program
     {
@@ -29,22 +29,20 @@ namespace Example
             await mongoDbContext.Ports.InsertOneAsync(new Port { PortId = "P1" });
             await mongoDbContext._usersCollection.InsertManyAsync(new[]
             {
-                new UserModels { UserId = "U1", BoatID = boatId, IsActive = true, IsAdmin = 1, RoleId = "1,9,10", FirstName = "Ann", LastName = "Owner", Email = "ann@example.com", PhoneNumber = "555-0101" },
-                new UserModels { UserId = "U2", BoatID = boatId, IsActive = true, RoleId = "4", FirstName = "Bob", LastName = "Crew" },
-                new UserModels { UserId = "U3", BoatID = boatId, IsActive = true, RoleId = "4,5", FirstName = "Cid", LastName = "Crew" },
-                new UserModels { UserId = "U4", IsActive = false, RoleId = "5", FirstName = "Dee", LastName = "New" }
+                new UserModels { UserId = "U1", BoatID = boatId, IsActive = true, IsAdmin = 1, RoleId = "1,9", FirstName = "Ann", LastName = "Lee", Email = "ann@example.com", PhoneNumber = "555-0101" },
+                new UserModels { UserId = "U2", BoatID = boatId, IsActive = true, RoleId = "4" },
+                new UserModels { UserId = "U3", BoatID = boatId, IsActive = true, RoleId = "4,5" },
+                new UserModels { UserId = "U4", RoleId = "5" }
             });
             await mongoDbContext.boatmodel.InsertOneAsync(boat);
             await new MongoConnection(connectionString, configuration.GetConnectionString("database"))
-                .GetCollection<Counter>().InsertOneAsync(new Counter { CounterName = "boatCounter", SequenceValue = 0 });
+                .GetCollection<Counter>().InsertOneAsync(new Counter { CounterName = "boatCounter" });
 
-            Console.WriteLine($"New boat id: {await boatService.GenerateUniqueBoatId()}");
-            Console.WriteLine($"New boat id: {await boatService.GenerateUniqueBoatId()}");
+            Console.WriteLine($"New boat ids: {await boatService.GenerateUniqueBoatId()}, {await boatService.GenerateUniqueBoatId()}");
             Console.WriteLine($"Boat with owner: {(await boatService.GetBoatWithOwner(boatId)).ToJson()}");
-
             var update = new BoatModel { _Id = boat._Id, OwnerId = "U3", UsersId = "U1,U3,U4", Region = "P1" };
-            Console.WriteLine($"Boat before the update: {(await boatService.UpdateActiveBoatAsync(boatId, update, "U4")).ToJson()}");
-            Console.WriteLine($"Boat with owner after it: {(await boatService.GetBoatWithOwner(boatId)).ToJson()}");
+            Console.WriteLine($"Before the update: {(await boatService.UpdateActiveBoatAsync(boatId, update, "U4")).ToJson()}");
+            Console.WriteLine($"After it: {(await boatService.GetBoatWithOwner(boatId)).ToJson()}");
         }
     }
 }

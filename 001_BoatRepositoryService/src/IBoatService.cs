@@ -14,7 +14,7 @@ namespace BoatRepository.Service
         Task<string> GenerateUniqueBoatId();
 
         /// <summary>
-        /// Updates the boat, its crew and its owner's roles; returns the boat as it was before.
+        /// Updates the boat, its crew and its owners' roles; returns the boat as it was before.
         /// </summary>
         Task<BoatModel> UpdateActiveBoatAsync(string boatId, BoatModel boatModel, string updatedUserId);
 

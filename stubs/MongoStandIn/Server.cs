@@ -1,7 +1,6 @@
-// An in-memory stand-in for a MongoDB server, for running and testing this project where no
-// MongoDB server can be had. It speaks MongoDB's wire protocol on 127.0.0.1, keeps documents in
-// memory per database and collection, and serves only the commands and operators that the
-// project's calls send through the MongoDB driver. It is not MongoDB.
+// A stand-in for a MongoDB server, to run and test this project where none can be installed: it speaks
+// MongoDB's wire protocol on 127.0.0.1, keeps documents in memory per database and collection, and
+// serves only the commands and operators that the project's calls send through the MongoDB driver.
 using MongoDB.Bson;
 using MongoDB.Bson.Serialization;
 using System;
@@ -53,8 +52,7 @@ namespace MongoStandIn
             return ((IPEndPoint)listener.LocalEndpoint).Port;
         }
 
-        // Answers each message until the driver closes the connection: the handshake's OP_QUERY (2004)
-        // with an OP_REPLY (1), an OP_MSG (2013) with an OP_MSG.
+        // Answers the handshake's OP_QUERY (2004) with an OP_REPLY (1), and each OP_MSG (2013) with an OP_MSG.
         private void Serve(NetworkStream stream)
         {
             var reader = new BinaryReader(stream);
@@ -106,7 +104,19 @@ namespace MongoStandIn
                 {
                     reply.Write((byte)0); // body section
                 }
-                reply.Write(Execute(command).ToBson());
+                BsonDocument response;
+                try
+                {
+                    lock (_collections)
+                    {
+                        response = Execute(command);
+                    }
+                }
+                catch (Exception e)
+                {
+                    response = new BsonDocument { { "ok", 0 }, { "errmsg", e.Message } };
+                }
+                reply.Write(response.ToBson());
                 reply.Seek(0, SeekOrigin.Begin);
                 reply.Write((int)reply.BaseStream.Length);
                 stream.Write(((MemoryStream)reply.BaseStream).ToArray());
@@ -115,10 +125,10 @@ namespace MongoStandIn
 
         private static string ReadCString(BinaryReader reader)
         {
-            var bytes = new List<byte>();
-            for (byte b; (b = reader.ReadByte()) != 0;)
+            var bytes = new MemoryStream();
+            for (var b = reader.ReadByte(); b != 0; b = reader.ReadByte())
             {
-                bytes.Add(b);
+                bytes.WriteByte(b);
             }
             return Encoding.UTF8.GetString(bytes.ToArray());
         }
@@ -134,79 +144,62 @@ namespace MongoStandIn
         {
             var name = command.GetElement(0).Name;
             var ns = $"{command["$db"]}.{command[0]}";
-            try
+            var documents = _collections.GetValueOrDefault(ns) ?? new List<BsonDocument>();
+            switch (name)
             {
-                lock (_collections)
-                {
-                    var documents = _collections.GetValueOrDefault(ns) ?? new List<BsonDocument>();
-                    switch (name)
+                case "hello":
+                case "isMaster":
+                case "ismaster":
+                    var connectionId = Interlocked.Increment(ref _lastId);
+                    return new BsonDocument { { "ismaster", true }, { "helloOk", true }, { "maxWireVersion", 21 }, { "connectionId", connectionId }, { "ok", 1 } };
+                case "insert":
+                    _collections[ns] = documents;
+                    documents.AddRange(command["documents"].AsBsonArray.Select(d => d.AsBsonDocument));
+                    return new BsonDocument { { "n", command["documents"].AsBsonArray.Count }, { "ok", 1 } };
+                case "find":
+                    var found = documents.Where(d => Matches(d, command.GetValue("filter", new BsonDocument()).AsBsonDocument));
+                    return Cursor(ns, command.Contains("limit") ? found.Take(command["limit"].ToInt32()) : found);
+                case "aggregate":
+                    IEnumerable<BsonDocument> result = documents;
+                    foreach (var stage in command["pipeline"].AsBsonArray.Select(s => s.AsBsonDocument.GetElement(0)))
                     {
-                        case "hello":
-                        case "isMaster":
-                        case "ismaster":
-                            return new BsonDocument
-                            {
-                                { "ismaster", true }, { "helloOk", true }, { "maxWireVersion", 21 },
-                                { "connectionId", Interlocked.Increment(ref _lastId) }, { "ok", 1 }
-                            };
-                        case "insert":
-                            _collections[ns] = documents;
-                            documents.AddRange(command["documents"].AsBsonArray.Select(d => d.AsBsonDocument));
-                            return new BsonDocument { { "n", command["documents"].AsBsonArray.Count }, { "ok", 1 } };
-                        case "find":
-                            var found = documents.Where(d => Matches(d, command.GetValue("filter", new BsonDocument()).AsBsonDocument));
-                            return Cursor(ns, command.Contains("limit") ? found.Take(command["limit"].ToInt32()) : found);
-                        case "aggregate":
-                            IEnumerable<BsonDocument> result = documents;
-                            foreach (var stage in command["pipeline"].AsBsonArray.Select(s => s.AsBsonDocument.GetElement(0)))
-                            {
-                                result = stage.Name switch
-                                {
-                                    "$match" => result.Where(d => Matches(d, stage.Value.AsBsonDocument)).ToList(),
-                                    "$limit" => result.Take(stage.Value.ToInt32()).ToList(),
-                                    _ => throw new NotSupportedException($"Unrecognized pipeline stage name: '{stage.Name}'")
-                                };
-                            }
-                            return Cursor(ns, result);
-                        case "findAndModify":
-                            var before = documents.FirstOrDefault(d => Matches(d, command["query"].AsBsonDocument));
-                            var after = before == null ? null : Apply(before, command["update"].AsBsonDocument);
-                            if (before != null)
-                            {
-                                documents[documents.IndexOf(before)] = after;
-                            }
-                            return new BsonDocument
-                            {
-                                { "value", (BsonValue)(command.GetValue("new", false).ToBoolean() ? after : before) ?? BsonNull.Value },
-                                { "ok", 1 }
-                            };
-                        case "update":
-                            var matched = 0;
-                            foreach (var update in command["updates"].AsBsonArray.Select(u => u.AsBsonDocument))
-                            {
-                                var index = documents.FindIndex(d => Matches(d, update["q"].AsBsonDocument));
-                                if (index >= 0)
-                                {
-                                    documents[index] = Apply(documents[index], update["u"].AsBsonDocument);
-                                    matched++;
-                                }
-                            }
-                            return new BsonDocument { { "n", matched }, { "nModified", matched }, { "ok", 1 } };
-                        default:
-                            throw new NotSupportedException($"no such command: '{name}'");
+                        result = stage.Name switch
+                        {
+                            "$match" => result.Where(d => Matches(d, stage.Value.AsBsonDocument)).ToList(),
+                            "$limit" => result.Take(stage.Value.ToInt32()).ToList(),
+                            _ => throw new NotSupportedException($"Unrecognized pipeline stage name: '{stage.Name}'")
+                        };
                     }
-                }
-            }
-            catch (Exception e)
-            {
-                return new BsonDocument { { "ok", 0 }, { "errmsg", e.Message } };
+                    return Cursor(ns, result);
+                case "findAndModify":
+                    var index = documents.FindIndex(d => Matches(d, command["query"].AsBsonDocument));
+                    var before = index < 0 ? null : documents[index];
+                    if (index >= 0)
+                    {
+                        documents[index] = Apply(before, command["update"].AsBsonDocument);
+                    }
+                    var value = command.GetValue("new", false).ToBoolean() && index >= 0 ? documents[index] : before;
+                    return new BsonDocument { { "value", (BsonValue)value ?? BsonNull.Value }, { "ok", 1 } };
+                case "update":
+                    var matched = 0;
+                    foreach (var update in command["updates"].AsBsonArray.Select(u => u.AsBsonDocument))
+                    {
+                        var at = documents.FindIndex(d => Matches(d, update["q"].AsBsonDocument));
+                        if (at >= 0)
+                        {
+                            documents[at] = Apply(documents[at], update["u"].AsBsonDocument);
+                            matched++;
+                        }
+                    }
+                    return new BsonDocument { { "n", matched }, { "nModified", matched }, { "ok", 1 } };
+                default:
+                    throw new NotSupportedException($"no such command: '{name}'");
             }
         }
 
         private static BsonDocument Cursor(string ns, IEnumerable<BsonDocument> documents)
         {
-            var cursor = new BsonDocument { { "firstBatch", new BsonArray(documents) }, { "id", 0L }, { "ns", ns } };
-            return new BsonDocument { { "cursor", cursor }, { "ok", 1 } };
+            return new BsonDocument { { "cursor", new BsonDocument { { "firstBatch", new BsonArray(documents) }, { "id", 0L }, { "ns", ns } } }, { "ok", 1 } };
         }
 
         // A replacement keeps the document's _id; an update document applies its $inc.
@@ -216,7 +209,7 @@ namespace MongoStandIn
             {
                 if (update.GetValue("_id", document["_id"]) != document["_id"])
                 {
-                    throw new InvalidOperationException("the (immutable) field '_id' was found to have been altered");
+                    throw new InvalidOperationException("the (immutable) field '_id' was altered");
                 }
                 return new BsonDocument("_id", document["_id"]).Merge(update);
             }

@@ -10,10 +10,8 @@ namespace MongoDBContext.Connections
         private readonly IMongoDatabase _database;
 
         /// <summary>
-        /// Opens the given database on the server of the connection string.
+        /// Opens the named database on the server of the connection string.
         /// </summary>
-        /// <param name="connectionString">The MongoDB connection string.</param>
-        /// <param name="database">The name of the database.</param>
         public MongoConnection(string connectionString, string database)
         {
             _database = new MongoClient(connectionString).GetDatabase(database);
@@ -22,8 +20,6 @@ namespace MongoDBContext.Connections
         /// <summary>
         /// Gets the collection named after the document type.
         /// </summary>
-        /// <typeparam name="T">The document type.</typeparam>
-        /// <returns>The collection of documents of that type.</returns>
         public IMongoCollection<T> GetCollection<T>()
         {
             return _database.GetCollection<T>(typeof(T).Name);
