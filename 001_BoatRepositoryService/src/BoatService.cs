@@ -97,7 +97,7 @@ namespace BoatRepository.Service
                 // Handle the removed crew by marking them inactive when they have no boat left
                 for (int i = existingBoat.Users.Count - 1; i >= 0; i--)
                 {
-                    var user = existingBoat.Users[i];
+                    var user = usersToUpdate.Find(u => u.Id == existingBoat.Users[i].Id) ?? existingBoat.Users[i];  // The copy the first loop updated, if any
 
                     if (!incomingUserIds.Contains(user.UserId))
                     {
