@@ -70,7 +70,7 @@ namespace BoatRepository.Tests
         [Fact]
         public async Task UpdateActiveBoatAsync_MovesCrewAndOwnerRoles()
         {
-            await SeedAsync(User("U1", _boatId, "1,0,9,10,7"), User("U2", _boatId), User("U3", _boatId, "4,5,2,9,10,3"),
+            await SeedAsync(User("U1", _boatId, "1,0,9,10,7"), User("U2", _boatId), User("U3", $"other,{_boatId}", "4,5,2,9,10,3"),
                 User("U4", $"{_boatId},other"), User("U5", null, "5,6", isActive: false));
 
             var before = await _service.UpdateActiveBoatAsync(_boatId, Boat("U3", "U1,U3,U5"), "U5");
@@ -81,7 +81,7 @@ namespace BoatRepository.Tests
             Assert.Equal(("", false), await StoredAsync("U2", u => (u.BoatID, u.IsActive)));
             Assert.Equal(("other", true), await StoredAsync("U4", u => (u.BoatID, u.IsActive)));
             Assert.Equal((_boatId, true, "6"), await StoredAsync("U5", u => (u.BoatID, u.IsActive, u.RoleId)));
-            Assert.Equal((_boatId, 1, "3"), await StoredAsync("U3", u => (u.BoatID, u.IsAdmin, u.RoleId)));
+            Assert.Equal(($"other,{_boatId}", 1, "3"), await StoredAsync("U3", u => (u.BoatID, u.IsAdmin, u.RoleId)));
             Assert.Equal((_boatId, 0, "7,4"), await StoredAsync("U1", u => (u.BoatID, u.IsAdmin, u.RoleId)));
         }
 

@@ -148,7 +148,7 @@ namespace BoatRepository.Service
                     var ContactOwner = await _mongoDbContext._usersCollection.Find(u => u.UserId == ownerUserId).FirstOrDefaultAsync();
                     if (ContactOwner != null)
                     {
-                        ContactOwner.BoatID = boatId;
+                        ContactOwner.BoatID = ContactOwner.BoatID == null ? boatId : ContactOwner.BoatID.Contains(boatId) ? ContactOwner.BoatID : ContactOwner.BoatID + "," + boatId;  // Keep the owner's other boats
                         ContactOwner.IsAdmin = 1; // Add admin access with a boat
                         ContactOwner.IsActive = true;
                         var ownerRoleIds = ContactOwner.RoleId.Split(',').Select(id => id.Trim()).ToList();
