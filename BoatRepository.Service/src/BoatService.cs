@@ -22,13 +22,11 @@ namespace BoatRepository.Service
         {
             try
             {
-                var config = _configuration;
-                var connectionString = config.GetConnectionString("DefaultConnection");
-                var database = config.GetConnectionString("database");
+                var connectionString = _configuration.GetConnectionString("DefaultConnection");
+                var database = _configuration.GetConnectionString("database");
 
-                var mongoDbConfiguration = new MongoDBContext.Connections.MongoConnection(connectionString, database);
-                var resourceCollection = mongoDbConfiguration.GetCollection<BoatModel>();
-                var counterCollection = mongoDbConfiguration.GetCollection<Counter>();
+                var mongoConnection = new MongoConnection(connectionString, database);
+                var counterCollection = mongoConnection.GetCollection<Counter>();
 
                 var builder = Builders<Counter>.Update;
                 var update = builder.Inc(x => x.SequenceValue, 1);  // Increment the sequence value
