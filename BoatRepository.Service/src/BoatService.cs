@@ -114,7 +114,7 @@ namespace BoatRepository.Service
                 // Add the boat to each remaining incoming user and reactivate them
                 var updateTasks = incomingUserIds.Select(async uId =>
                 {
-                    var newUser = await _mongoDbContext._usersCollection.Find(NewId => NewId.UserId == uId).FirstOrDefaultAsync();
+                    var newUser = await _mongoDbContext._usersCollection.Find(u => u.UserId == uId).FirstOrDefaultAsync();
 
                     if (newUser != null)
                     {
@@ -134,7 +134,7 @@ namespace BoatRepository.Service
                             newUser.IsActive = true;
                         }
 
-                        var updateUser = await _mongoDbContext._usersCollection.ReplaceOneAsync(u => u.Id == newUser.Id, newUser);
+                        await _mongoDbContext._usersCollection.ReplaceOneAsync(u => u.Id == newUser.Id, newUser);
                     }
                 });
                 await Task.WhenAll(updateTasks);
