@@ -10,7 +10,7 @@ using System.Threading.Tasks;
 namespace Example
 {
     /// <summary>
-    /// Stores a port, users, a boat and the boat counter, then prints what the three boat jobs return.
+    /// Stores a port, users, a boat and the boat counter, then prints what BoatService returns for it.
     /// </summary>
     public static class Program
     {

@@ -15,7 +15,7 @@ using Xunit;
 namespace BoatRepository.Tests
 {
     /// <summary>
-    /// The boat jobs through BoatService and MongoDbConnection, each test on a stand-in server of its own.
+    /// Tests of BoatService on MongoDbConnection, each on a stand-in server of its own.
     /// </summary>
     public class BoatServiceTests
     {
@@ -36,7 +36,7 @@ namespace BoatRepository.Tests
             _service = new BoatService(configuration, _db);
         }
 
-        /// <summary>Job 1: new boat ids.</summary>
+        /// <summary>New boat ids.</summary>
         [Fact]
         public async Task GenerateUniqueBoatId_CountsOnFromTheBoatCounter()
         {
@@ -51,7 +51,7 @@ namespace BoatRepository.Tests
             Assert.Equal($"00/{year}/00002", await _service.GenerateUniqueBoatId());
         }
 
-        /// <summary>Job 2: the boat with its owner, port and active users; null for an unknown boat.</summary>
+        /// <summary>The boat with its owner, port and active users; null for an unknown boat.</summary>
         [Fact]
         public async Task GetBoatWithOwner_ReturnsBoatOwnerActiveCrewAndPort()
         {
@@ -66,7 +66,7 @@ namespace BoatRepository.Tests
             Assert.Null(await _service.GetBoatWithOwner(ObjectId.GenerateNewId().ToString()));
         }
 
-        /// <summary>Job 3: crew and owner changes; the boat as it was comes back.</summary>
+        /// <summary>Crew and owner changes; the boat as it was comes back.</summary>
         [Fact]
         public async Task UpdateActiveBoatAsync_MovesCrewAndOwnerRoles()
         {
