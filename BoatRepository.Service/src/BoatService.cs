@@ -191,18 +191,18 @@ namespace BoatRepository.Service
                 if(updatedUserId != null)
                 {
                     // Activate the updating user and drop their request access
-                    var crew = await _mongoDbContext._usersCollection.Find(u => u.UserId == updatedUserId).FirstOrDefaultAsync();
-                    if (crew != null)
+                    var updatingUser = await _mongoDbContext._usersCollection.Find(u => u.UserId == updatedUserId).FirstOrDefaultAsync();
+                    if (updatingUser != null)
                     {
-                        crew.IsActive = true;
-                        var ownerRoleIds = crew.RoleId.Split(',').Select(id => id.Trim()).ToList();
+                        updatingUser.IsActive = true;
+                        var ownerRoleIds = updatingUser.RoleId.Split(',').Select(id => id.Trim()).ToList();
 
                         // Remove specific access if role exists
                         ownerRoleIds.Remove("5");  // Remove request access
 
-                        crew.RoleId = string.Join(",", ownerRoleIds);
+                        updatingUser.RoleId = string.Join(",", ownerRoleIds);
 
-                        await _mongoDbContext._usersCollection.ReplaceOneAsync(u => u.Id == crew.Id, crew);
+                        await _mongoDbContext._usersCollection.ReplaceOneAsync(u => u.Id == updatingUser.Id, updatingUser);
                     }
                 }
 
